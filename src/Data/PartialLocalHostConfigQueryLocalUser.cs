@@ -1,0 +1,6 @@
+namespace Torteza.Data;
+
+public struct PartialLocalHostConfigQueryLocalUser
+{
+  public bool QueryLocalUser { get; set; }
+}
