@@ -186,6 +186,7 @@ namespace Torteza
             containerRegistry.RegisterForNavigation<StartPage>(nameof(StartPage));
             containerRegistry.RegisterForNavigation<RemoteScreenView>("RemoteScreen");
             containerRegistry.RegisterForNavigation<Settings>(nameof(Settings));
+            containerRegistry.RegisterForNavigation<NotRegisteredStubView>(nameof(NotRegisteredStubView));
             containerRegistry.RegisterDialog<NotificationDialog, NotificationDialogViewModel>();
 
             var config = Container.Resolve<ISingleEntryRepository<AppConfig>>().GetData();
@@ -242,8 +243,8 @@ namespace Torteza
             var config = configRepo.GetData();
 
             if (!string.IsNullOrEmpty(_options?.CommutatorHost)) {
-                config.Dispatcher.Address = _options.CommutatorHost;
                 config.UseDefaultCommutator = false;
+                config.Dispatcher.Address = _options.CommutatorHost;
                 configRepo.UpdateData(config);
             }
 

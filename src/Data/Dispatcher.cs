@@ -71,15 +71,15 @@ public record Dispatcher
       return result;
     }
   }
-  public Dispatcher DemoDispatcher()
+  public static Dispatcher DemoDispatcher()
   {
     return new Dispatcher(Properties.Resources.CommutatorDemo);
   }
-  public Dispatcher TrialDispatcher()
+  public static Dispatcher TrialDispatcher()
   {
     return new Dispatcher(Properties.Resources.CommutatorTrial);
   }
-  public Dispatcher ProdDispatcher()
+  public static Dispatcher ProdDispatcher()
   {
     return new Dispatcher(Properties.Resources.CommutatorProd);
   }

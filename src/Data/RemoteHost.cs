@@ -1,7 +1,6 @@
 using LiteDB;
 using Prism.Mvvm;
 using System.Windows;
-using Torteza.Client;
 using Torteza.Converters;
 
 namespace Torteza.Data;

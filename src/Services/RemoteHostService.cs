@@ -101,7 +101,7 @@ public class RemoteHostService : IRemoteHostService, INotifyPropertyChanged
         return newHost;
     }
 
-    public (bool ok, int remoteHostId) CreateHost( RemoteHost remoteHost )
+    public (bool Result, int Id) CreateHost( RemoteHost remoteHost )
     {
         try
         {

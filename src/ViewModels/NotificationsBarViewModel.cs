@@ -97,7 +97,7 @@ public class NotificationsBarViewModel : BindableBase
         }
         else
         {
-            NotificationBarText = Resources.LicenseTrialFormat_2;
+            NotificationBarText = string.Format(Resources.LicenseTrialFormat_2, days, li.TrialPeriodEnd);
         }
     }
 

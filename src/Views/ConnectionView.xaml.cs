@@ -17,5 +17,10 @@ namespace Torteza.Views
             // Debug details always start hidden, whatever the XAML sets.
             DebugInfo.Visibility = Visibility.Collapsed;
         }
+
+        private void OnShowDebugInfoChanged(object sender, RoutedEventArgs e)
+        {
+            DebugInfo.Visibility = ShowDebugInfoCheckBox.IsChecked == true ? Visibility.Visible : Visibility.Collapsed;
+        }
     }
 }

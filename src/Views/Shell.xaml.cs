@@ -51,5 +51,8 @@ public partial class Shell : ShellBase
 
         var region = RegionManager.GetObservableRegion(ShellTabs).Value;
         region?.RegionManager?.RequestNavigate("ShellTabs", "StartPage");
+        // A restricted licence adds the Activation Required tab beside the start page.
+        if (_licenseService.LicenseInfo.IsRestricted)
+            region?.RegionManager?.RequestNavigate("ShellTabs", nameof(NotRegisteredStubView));
     }
 }

@@ -1,0 +1,7 @@
+namespace Torteza.Encryption;
+
+public interface IPasswordEncryptor
+{
+    string Encrypt(string password);
+    string Decrypt(string password);
+}

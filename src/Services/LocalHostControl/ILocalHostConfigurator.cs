@@ -1,0 +1,16 @@
+using Torteza.Data;
+
+namespace Torteza.Services.LocalHostControl;
+
+public interface ILocalHostConfigurator
+{
+    /// <summary>
+    /// An empty or null password clears it.
+    /// </summary>
+    void SetPrimaryPassword(string password);
+    void SetQueryLocalUser(bool queryLocalUser);
+    void SetLogLevel(int logLevel);
+    void SetRtcConfig(SignalServerConnectionConfig rtcConfig);
+    void SetShowTrayIcon(bool showTrayIcon);
+    void SetDispatcherReconnect(bool connectOnStartup, bool maintainConnection, bool enableRtc);
+}

@@ -1,0 +1,20 @@
+// Stand-in for the SecureRemotePassword package (not served here): SRP-6a client; only salt generation.
+using System.Security.Cryptography;
+
+namespace SecureRemotePassword;
+
+public class SrpClient
+{
+    public SrpClient(SrpParameters parameters)
+    {
+        Parameters = parameters ?? throw new ArgumentNullException(nameof(parameters));
+    }
+
+    public SrpParameters Parameters { get; }
+
+    public string GenerateSalt(int saltLength)
+    {
+        ArgumentOutOfRangeException.ThrowIfNegativeOrZero(saltLength);
+        return Convert.ToHexString(RandomNumberGenerator.GetBytes(saltLength)).ToLowerInvariant();
+    }
+}
