@@ -66,13 +66,14 @@ public class SessionModel : BindableBase
         set
         {
             // The alias is stored locally even without a connection id; a null alias is kept
-            // locally but never sent to the service.
-            Session.RemoteHost.Alias = value;
+            // locally but never sent to the service. The service is told first, because it
+            // compares with the alias it holds, which is this session's.
             uint? connectionId = Session.RemoteHost.ConnectionId;
             if (connectionId != null && value != null)
             {
                 _sessionService.SetAlias(value, connectionId.Value);
             }
+            Session.RemoteHost.Alias = value;
         }
     }
 

@@ -156,10 +156,21 @@ public class RemoteScreenViewModel : BindableBase, INavigationAware, IShellTabCo
     }
 
     /// <summary>
-    /// Checks that the remote ID is reachable through the commutator, then hands the opened data
-    /// channel to the viewer control with the password.
+    /// Hands the opened data channel to the viewer control with the password.
     /// </summary>
     public async Task Connect(RemoteScreen rs)
+    {
+        var stream = await OpenDataChannel();
+        if (stream == null) return;
+        rs.Password = _password;
+        rs.Start(stream);
+    }
+
+    /// <summary>
+    /// Checks that the remote ID is reachable through the commutator, then opens a data channel to
+    /// it; null, with the error reported, when either fails.
+    /// </summary>
+    public async Task<WebRTCStream> OpenDataChannel()
     {
         Error = string.Empty;
         var url = _request.Dispatcher.Address;
@@ -171,27 +182,27 @@ public class RemoteScreenViewModel : BindableBase, INavigationAware, IShellTabCo
             if (!await WebRTCStream.AvCheckAsync(url, license, remoteId))
             {
                 ReportSessionError($"The remote computer {Title} is not available.");
-                return;
+                return null;
             }
 
             var stream = await WebRTCStreamFactory.OpenAsync(url, license, remoteId);
             if (IsStopping)
             {
                 stream.Dispose();
-                return;
+                return null;
             }
 
             CloseStream();
             _stream = stream;
             _stream.LoadStreamInfo();
-            rs.Password = _password;
-            rs.Start(_stream);
             _connectionInfoTimer.Change(ConnectionInfoPeriod, ConnectionInfoPeriod);
+            return stream;
         }
         catch (Exception ex)
         {
             Logger.Error(ex, $"Can't connect to {Title}");
             ReportSessionError(ex.Message);
+            return null;
         }
     }
 
