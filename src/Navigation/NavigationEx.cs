@@ -22,9 +22,9 @@ static class NavigationEx
         {
             logger?.Info("Removing tab");
             var region = regionManager.Regions["ShellTabs"];
-            // Single throws if no view or several views share this DataContext, and a view with a
-            // null DataContext throws on Equals.
-            var uc     = region.Views.Cast<UserControl>().Single(uc => uc.DataContext.Equals(tab));
+            // Single throws if no view or several views share this DataContext. A view without a
+            // DataContext, such as the start page, is never the one.
+            var uc     = region.Views.Cast<UserControl>().Single(uc => Equals(uc.DataContext, tab));
             region.Remove(uc);
             if (uc is IDisposable disposable)
             {
