@@ -54,11 +54,6 @@ public class EditableTextBlock : TextBox
         {
             ClearValue(BorderThicknessProperty);
             ClearValue(BackgroundProperty);
-            if (IsLoaded)
-            {
-                Focus();
-                SelectAll();
-            }
         }
     }
 }

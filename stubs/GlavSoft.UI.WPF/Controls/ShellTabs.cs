@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
-using System.Windows.Shapes;
 using GlavSoft.UI.WPF.Data;
 
 namespace GlavSoft.UI.WPF.Controls;
@@ -13,36 +12,15 @@ public class ShellTabs : TabControl
 {
     private static readonly IValueConverter BoolToVisibility = new BooleanToVisibilityConverter();
 
+    /// <summary>
+    /// A view's DataContext is set when the view is created, before the region adds it here.
+    /// </summary>
     protected override void PrepareContainerForItemOverride(DependencyObject element, object item)
     {
         base.PrepareContainerForItemOverride(element, item);
-
         if (element is TabItem tabItem)
         {
             tabItem.Header = CreateHeader(item);
-            if (item is FrameworkElement view)
-            {
-                view.DataContextChanged -= OnViewDataContextChanged;
-                view.DataContextChanged += OnViewDataContextChanged;
-            }
-        }
-    }
-
-    protected override void ClearContainerForItemOverride(DependencyObject element, object item)
-    {
-        if (item is FrameworkElement view)
-        {
-            view.DataContextChanged -= OnViewDataContextChanged;
-        }
-
-        base.ClearContainerForItemOverride(element, item);
-    }
-
-    private void OnViewDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
-    {
-        if (ItemContainerGenerator.ContainerFromItem(sender) is TabItem tabItem)
-        {
-            tabItem.Header = CreateHeader(sender);
         }
     }
 
@@ -93,19 +71,8 @@ public class ShellTabs : TabControl
             return null;
         }
 
-        var margin = new Thickness(0, 0, 6, 0);
-        return TryFindResource(key) switch
-        {
-            ImageSource source => new Image { Source = source, Width = 16, Height = 16, Margin = margin },
-            Drawing drawing => new Image { Source = new DrawingImage(drawing), Width = 16, Height = 16, Margin = margin },
-            Visual visual => new Rectangle
-            {
-                Fill = new VisualBrush(visual) { Stretch = Stretch.Uniform },
-                Width = 16,
-                Height = 16,
-                Margin = margin,
-            },
-            _ => null,
-        };
+        return TryFindResource(key) is ImageSource source
+            ? new Image { Source = source, Width = 16, Height = 16, Margin = new Thickness(0, 0, 6, 0) }
+            : null;
     }
 }

@@ -5,30 +5,20 @@ namespace GlavSoft.UI.WPF.Converters;
 
 public class SizeToFileSizeStringConverter
 {
-    private static readonly string[] Units = { "KB", "MB", "GB", "TB", "PB", "EB" };
+    private static readonly string[] Units = { "KB", "MB", "GB" };
 
+    /// <summary>
+    /// A byte count (ulong) as "512 B", "1.5 KB", "3.2 MB" or "1.1 GB"; anything else gives null.
+    /// </summary>
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
     {
-        double bytes;
-        switch (value)
-        {
-            case ulong u: bytes = u; break;
-            case long l: bytes = l; break;
-            case uint ui: bytes = ui; break;
-            case int i: bytes = i; break;
-            case double d: bytes = d; break;
-            default: return null;
-        }
-
+        if (value is not ulong bytes) return null;
         culture ??= CultureInfo.CurrentCulture;
-        if (Math.Abs(bytes) < 1024)
-        {
-            return Math.Round(bytes).ToString("0", culture) + " B";
-        }
+        if (bytes < 1024) return bytes.ToString(culture) + " B";
 
-        var size = bytes / 1024;
+        var size = bytes / 1024.0;
         var unit = 0;
-        while (Math.Abs(Math.Round(size, 1)) >= 1024 && unit < Units.Length - 1)
+        while (Math.Round(size, 1) >= 1024 && unit < Units.Length - 1)
         {
             size /= 1024;
             unit++;

@@ -48,37 +48,23 @@ public class DelegateCommand : ICommand
 public class DelegateCommand<T> : ICommand
 {
     private readonly Action<T> _execute;
-    private readonly Func<T, bool> _canExecute;
-    private readonly SynchronizationContext _context;
 
     public DelegateCommand(Action<T> execute)
-        : this(execute, _ => true)
-    {
-    }
-
-    public DelegateCommand(Action<T> execute, Func<T, bool> canExecute)
     {
         _execute = execute ?? throw new ArgumentNullException(nameof(execute));
-        _canExecute = canExecute ?? throw new ArgumentNullException(nameof(canExecute));
-        _context = SynchronizationContext.Current;
     }
 
-    public event EventHandler CanExecuteChanged;
+    public event EventHandler CanExecuteChanged
+    {
+        add { }
+        remove { }
+    }
 
     public void Execute(T parameter) => _execute(parameter);
 
-    public bool CanExecute(T parameter) => _canExecute(parameter);
+    bool ICommand.CanExecute(object parameter) => true;
 
-    public void RaiseCanExecuteChanged()
-    {
-        CommandEvents.Raise(_context, CanExecuteChanged, this);
-    }
-
-    void ICommand.Execute(object parameter) => Execute(Cast(parameter));
-
-    bool ICommand.CanExecute(object parameter) => CanExecute(Cast(parameter));
-
-    private static T Cast(object parameter) => parameter == null ? default : (T)parameter;
+    void ICommand.Execute(object parameter) => Execute(parameter == null ? default : (T)parameter);
 }
 
 internal static class CommandEvents

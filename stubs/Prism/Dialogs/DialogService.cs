@@ -19,21 +19,11 @@ public class DialogService : IDialogService
         _container = container ?? throw new ArgumentNullException(nameof(container));
     }
 
-    public void ShowDialog(string name, IDialogParameters parameters, Action<IDialogResult> callback)
-    {
-        Open(name, parameters, callback, modal: true);
-    }
-
-    public void Show(string name, IDialogParameters parameters, Action<IDialogResult> callback)
-    {
-        Open(name, parameters, callback, modal: false);
-    }
-
     /// <summary>
     /// RequestClose keeps its result and closes the window; CanCloseDialog() false cancels any
     /// close. When the window has closed the callback gets the kept result, or None.
     /// </summary>
-    private void Open(string name, IDialogParameters parameters, Action<IDialogResult> callback, bool modal)
+    public void ShowDialog(string name, IDialogParameters parameters, Action<IDialogResult> callback)
     {
         if (name == null || !ViewRegistry.Dialogs.TryGetValue(name, out var registration))
         {
@@ -106,13 +96,6 @@ public class DialogService : IDialogService
 
         viewModel.OnDialogOpened(parameters ?? new DialogParameters());
 
-        if (modal)
-        {
-            window.ShowDialog();
-        }
-        else
-        {
-            window.Show();
-        }
+        window.ShowDialog();
     }
 }

@@ -4,8 +4,6 @@ namespace Prism.Services.Dialogs;
 public interface IDialogService
 {
     void ShowDialog(string name, IDialogParameters parameters, Action<IDialogResult> callback);
-
-    void Show(string name, IDialogParameters parameters, Action<IDialogResult> callback);
 }
 
 /// <summary>

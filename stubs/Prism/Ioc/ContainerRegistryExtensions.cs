@@ -3,21 +3,10 @@ namespace Prism.Ioc;
 
 public static class ContainerRegistryExtensions
 {
-    public static IContainerRegistry Register<TFrom, TTo>(this IContainerRegistry containerRegistry)
-        where TTo : TFrom
-    {
-        return containerRegistry.Register(typeof(TFrom), typeof(TTo));
-    }
-
     public static IContainerRegistry RegisterSingleton<TFrom, TTo>(this IContainerRegistry containerRegistry)
         where TTo : TFrom
     {
         return containerRegistry.RegisterSingleton(typeof(TFrom), typeof(TTo));
-    }
-
-    public static IContainerRegistry RegisterInstance<T>(this IContainerRegistry containerRegistry, T instance)
-    {
-        return containerRegistry.RegisterInstance(typeof(T), instance);
     }
 
     /// <summary>

@@ -3,8 +3,6 @@ namespace Prism.Ioc;
 
 public interface IContainerRegistry
 {
-    IContainerRegistry Register(Type from, Type to);
-
     IContainerRegistry Register(Type from, Type to, string name);
 
     IContainerRegistry RegisterSingleton(Type from, Type to);

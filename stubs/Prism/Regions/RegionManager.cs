@@ -109,7 +109,7 @@ public class RegionManager : IRegionManager
 
     private void CreateRegion(DependencyObject control, string name)
     {
-        var region = RegionAdapters.CreateRegion(control, name, this);
+        var region = SelectorRegion.Create(control, name, this);
         _regions.Add(region);
         GetObservableRegion(control).Value = region;
 

@@ -20,9 +20,4 @@ public static class RegionManagerExtensions
             new Uri(source, UriKind.RelativeOrAbsolute),
             navigationParameters ?? new NavigationParameters());
     }
-
-    public static void RequestNavigate(this IRegionManager regionManager, string regionName, Uri source)
-    {
-        regionManager.RequestNavigate(regionName, source, new NavigationParameters());
-    }
 }

@@ -12,12 +12,6 @@ public class UnityContainerExtension : IContainerExtension
 {
     private readonly IUnityContainer _container = new UnityContainer();
 
-    public IContainerRegistry Register(Type from, Type to)
-    {
-        _container.RegisterType(from, to);
-        return this;
-    }
-
     public IContainerRegistry Register(Type from, Type to, string name)
     {
         _container.RegisterType(from, to, name);
