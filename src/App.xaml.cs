@@ -287,7 +287,7 @@ namespace Torteza
                     licenseData = "";
                 }
 
-                Access.Enable(
+                Task.Run(() => Access.Enable(
                     serviceMode,
                     dispatcher,
                     licenseData,
@@ -296,14 +296,14 @@ namespace Torteza
                     startCommunicator,
                     host,
                     _ => { },
-                    cts.Token);
+                    cts.Token)).Wait();
             }
 
             if (_options?.DisableAccess == true) {
                 // disable access.
                 var host = Container.Resolve<ILocalHost>();
                 var serviceMode = config.LocalHostServiceMode;
-                Access.Disable(serviceMode, host);
+                Task.Run(() => Access.Disable(serviceMode, host)).Wait();
             }
 
             if (!string.IsNullOrEmpty(_options?.Id)) {

@@ -113,10 +113,7 @@ public class ConnectionViewModel : BindableBase
     public string GrantId
     {
         get => _grantId;
-        private set
-        {
-            if (SetProperty(ref _grantId, value)) RaisePropertyChanged(nameof(EnableAccessText));
-        }
+        private set => SetProperty(ref _grantId, value);
     }
 
     public string CurrentStatus
@@ -144,9 +141,9 @@ public class ConnectionViewModel : BindableBase
     }
 
     /// <summary>
-    /// Access counts as enabled while the agent reports an ID on the commutator.
+    /// Access counts as enabled while the agent's gate is connected, with or without an ID yet.
     /// </summary>
-    public bool AccessEnabled => !string.IsNullOrEmpty(GrantId);
+    public bool AccessEnabled => _localHost.Info != null;
 
     public string EnableAccessText => AccessEnabled ? "Disable access" : "Enable access";
 
@@ -156,6 +153,8 @@ public class ConnectionViewModel : BindableBase
     {
         GrantId = info?.DispatcherInfos?.FirstOrDefault()?.DisplayId;
         DebugInfo = info == null ? null : JsonConvert.SerializeObject(info, Formatting.Indented);
+        RaisePropertyChanged(nameof(AccessEnabled));
+        RaisePropertyChanged(nameof(EnableAccessText));
     }
 
     /// <summary>

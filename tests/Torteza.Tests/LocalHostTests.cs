@@ -2,12 +2,15 @@ using System.IO;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using Torteza.Data;
+using Torteza.Encryption;
+using Torteza.License;
 using Torteza.Logging;
 using Torteza.Models;
 using Torteza.Persistence;
 using Torteza.Services;
 using Torteza.Services.LocalHostControl;
 using Torteza.Src.Data;
+using Torteza.ViewModels;
 
 namespace Torteza.Tests;
 
@@ -98,7 +101,7 @@ public class LocalHostTests : DatabaseTest
     }
 
     [Fact]
-    public async Task EnableAccessConfiguresTheAgentThenConnectsAndReportsErrors()
+    public async Task EnableAccessConfiguresTheAgentConnectsAndFollowsItsPipe()
     {
         using var agent = new AgentPipeServer(history: "[{\"id\":42}]");
         var configRepository = new SingleEntryRepository<AppConfig>();
@@ -118,9 +121,24 @@ public class LocalHostTests : DatabaseTest
         Assert.False((bool)Config(commands[2].Payload)["QueryLocalUser"]);
         Assert.Equal("wss://localhost:8442", (string)Config(commands[3].Payload)["RtcConfig"]["Url"]);
 
+        var store = new MemoryLicenseStore();
+        var connection = new ConnectionViewModel(null, new LicenseService(new DatabaseLicenseStore(
+            new SingleEntryRepository<LicenseString>()), store, store, new TrialStore(Path.Combine(Folder, "trial.dat"))),
+            configRepository, host, new PasswordEncryptor(), null, new RecordingRegionManager());
+        Assert.True(connection.AccessEnabled);
+        Assert.Null(connection.GrantId);
+
         agent.ConnectError = "no licence";
-        result = await Access.Enable(true, new Dispatcher("localhost:8442"), "{}L", "", false, false,
+        result = await Access.Enable(true, new Dispatcher("localhost:8442"), "{}L", null, false, false,
             host, _ => { }, CancellationToken.None);
         Assert.Equal("no licence", result.Error);
+        Assert.Equal(new uint[] { 16, 16, 9 }, agent.CommandsSoFar().Skip(5).Select(c => c.Id));
+
+        agent.ServerInfo = "{\"DispatcherInfos\":[{\"ConnectionId\":123456789}]}";
+        await Wait.Until(() => connection.GrantId == "123-456-789");
+        agent.Dispose();
+        await Wait.Until(() => !connection.AccessEnabled);
+        Assert.Null(connection.GrantId);
+        Assert.Null(host.ConnectionHistoryItems);
     }
 }

@@ -38,7 +38,7 @@ public static class Access
             progress("Configuring the local host...");
             var configurator = serviceMode ? host.ServiceConfigurator : host.ApplicationConfigurator;
             configurator.SetLogLevel(host.LogLevel);
-            configurator.SetPrimaryPassword(password);
+            if (!string.IsNullOrEmpty(password)) configurator.SetPrimaryPassword(password);
             configurator.SetQueryLocalUser(queryLocalUser);
             if (startCommunicator)
                 configurator.SetRtcConfig(new SignalServerConnectionConfig { Url = dispatcher.Address, License = licenseData });

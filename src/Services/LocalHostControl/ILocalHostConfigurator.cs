@@ -11,6 +11,4 @@ public interface ILocalHostConfigurator
     void SetQueryLocalUser(bool queryLocalUser);
     void SetLogLevel(int logLevel);
     void SetRtcConfig(SignalServerConnectionConfig rtcConfig);
-    void SetShowTrayIcon(bool showTrayIcon);
-    void SetDispatcherReconnect(bool connectOnStartup, bool maintainConnection, bool enableRtc);
 }

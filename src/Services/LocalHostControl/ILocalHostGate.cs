@@ -3,7 +3,7 @@ namespace Torteza.Services.LocalHostControl;
 public interface ILocalHostGate
 {
     /// <summary>
-    /// The gate of the configured mode.
+    /// The gate whose pipe is connected; the gate of the start-up mode while neither is.
     /// </summary>
     LocalHostPipeGate MainGate { get; }
 

@@ -17,7 +17,6 @@ namespace Torteza.Services.LocalHostControl
         private ISingleEntryRepository<AppConfig> _appConfig;
         private ILocalHostGate _localHostGate;
         private ILocalHostService _localHostService;
-        private ILocalHostConfigurator _localHostConfigurator;
         private ILocalHostConfigurator _applicatonConfigurator;
         private ILocalHostConfigurator _serviceConfigurator;
         private ILocalHostConnectionService _localHostConnectionService;
@@ -34,14 +33,13 @@ namespace Torteza.Services.LocalHostControl
         {            
             _appConfig = appConfig;
             _logLevelProvider = logLevelProvider;
-            // Service mode is read once here; a later change to the stored config does not switch
-            // this instance to the other gate.
+            // The service mode stored at start picks the gate only while neither pipe is connected;
+            // otherwise MainGate is the connected one, so a later change of mode is followed.
             _localHostGate = new LocalHostGate(_appConfig.GetData().LocalHostServiceMode);                           
             
             _localHostService = new LocalHostService();
-            _localHostConfigurator = new LocalHostConfigurator(_localHostGate.MainGate);
-            // The application and service configurators are bound to fixed gates, so they keep
-            // working whichever one MainGate points at.
+            // The application and service configurators are bound to fixed gates; Configurator is
+            // the one of whichever gate MainGate points at.
             _applicatonConfigurator = new LocalHostConfigurator(_localHostGate.GetGate(false));
             _serviceConfigurator = new LocalHostConfigurator(_localHostGate.GetGate(true));
             _localHostConnectionService = new LocalHostConnectionService(_localHostService, _localHostGate);
@@ -59,7 +57,8 @@ namespace Torteza.Services.LocalHostControl
 
         public ILocalHostService Service => _localHostService;
         public ILocalHostGate Control => _localHostGate;
-        public ILocalHostConfigurator Configurator => _localHostConfigurator;
+        public ILocalHostConfigurator Configurator =>
+            _localHostGate.MainGate == _localHostGate.GetGate(true) ? _serviceConfigurator : _applicatonConfigurator;
         public ILocalHostConfigurator ApplicationConfigurator => _applicatonConfigurator;
         public ILocalHostConfigurator ServiceConfigurator => _serviceConfigurator;
         public ILocalHostConnectionService ConnectionService => _localHostConnectionService;

@@ -46,16 +46,5 @@ public class LocalHostConfigurator : ILocalHostConfigurator
     public void SetRtcConfig(SignalServerConnectionConfig rtcConfig) =>
         Send(new PartialLocalHostConfigRtcConfig { RtcConfig = rtcConfig });
 
-    public void SetShowTrayIcon(bool showTrayIcon) =>
-        Send(new PartialLocalHostConfigShowTrayIcon { ShowTrayIcon = showTrayIcon });
-
-    public void SetDispatcherReconnect(bool connectOnStartup, bool maintainConnection, bool enableRtc) =>
-        Send(new PartialLocalHostConfigTCPDispatcherReconnect
-        {
-            TcpDispatcherConnectOnStartup = connectOnStartup,
-            TcpDispatcherMaintainConnection = maintainConnection,
-            EnableRtc = enableRtc
-        });
-
     private void Send<T>(T partialConfig) => _gate.SetServerConfig(JsonConvert.SerializeObject(partialConfig));
 }

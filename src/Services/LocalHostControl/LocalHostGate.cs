@@ -14,7 +14,8 @@ internal class LocalHostGate : ILocalHostGate
         _serviceMode = serviceMode;
     }
 
-    public LocalHostPipeGate MainGate => GetGate(_serviceMode);
+    public LocalHostPipeGate MainGate =>
+        GetGate(!_serviceMode).IsConected() && !GetGate(_serviceMode).IsConected() ? GetGate(!_serviceMode) : GetGate(_serviceMode);
 
     public LocalHostPipeGate GetGate(bool forService) => forService ? _serviceGate : _applicationGate;
 }

@@ -9,7 +9,7 @@ namespace Torteza.Services.LocalHostControl;
 /// <summary>
 /// Keeps a connection to the agent's control pipe: connects when the pipe is there, connects again
 /// after the agent restarts, and polls what the agent reports, raising an event when it changes.
-/// Without a reachable pipe the gate reads as not connected.
+/// Without a reachable pipe the gate reads as not connected, with no server info or history.
 /// </summary>
 public class LocalHostPipeGate
 {
@@ -72,6 +72,13 @@ public class LocalHostPipeGate
             {
                 _pipe = null;
                 _serverInfoJson = _historyJson = _configJson = null;
+                if (ServerInfo != null || ConnectionHistoryItems != null)
+                {
+                    ServerInfo = null;
+                    ConnectionHistoryItems = null;
+                    ServerInfoChanged?.Invoke(null);
+                    ConnectionHistoryChanged?.Invoke(null);
+                }
                 _pipe = new PipeServerControl(_forService);
             }
 

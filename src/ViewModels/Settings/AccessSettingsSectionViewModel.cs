@@ -7,7 +7,7 @@ using Torteza.Services;
 namespace Torteza.ViewModels.Settings;
 
 /// <summary>
-/// Access mode, password and whether the local user is asked before a connection is accepted.
+/// Whether the local user is asked before a connection is accepted.
 /// </summary>
 public class AccessSettingsSectionViewModel : BindableBase, ISideSectionViewModel
 {
