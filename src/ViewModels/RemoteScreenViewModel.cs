@@ -45,6 +45,7 @@ public class RemoteScreenViewModel : BindableBase, INavigationAware, IShellTabCo
     private string _error = string.Empty;
     private ViewerState _viewerState;
     private string _protocolString;
+    private bool _ignoreInput;
     private bool _clipboardEnabled;
     private bool _isFileTransferAvailable;
     private ConnectionInfo _connectionInfo;
@@ -74,7 +75,7 @@ public class RemoteScreenViewModel : BindableBase, INavigationAware, IShellTabCo
         }
     }
 
-    public string DisplayedTitle => string.IsNullOrEmpty(_remoteDesktopName) ? Title : $"{_remoteDesktopName} ({Title})";
+    public string DisplayedTitle => string.IsNullOrEmpty(_remoteDesktopName) || _remoteDesktopName == Title ? Title : $"{_remoteDesktopName} ({Title})";
     public string IconResourceKey => null;
     public bool IsCloseable => true;
     public ICommand CloseCommand { get; }
@@ -87,7 +88,13 @@ public class RemoteScreenViewModel : BindableBase, INavigationAware, IShellTabCo
 
     public bool IsStopping { get; private set; }
     public bool IsAuthenticationRetryPending { get; private set; }
-    public bool IgnoreInput { get; private set; }
+
+    public bool IgnoreInput
+    {
+        get => _ignoreInput;
+        private set => SetProperty(ref _ignoreInput, value);
+    }
+
     public bool LowQuality { get; private set; }
     public int LastDisplayId { get; private set; }
 
@@ -138,11 +145,12 @@ public class RemoteScreenViewModel : BindableBase, INavigationAware, IShellTabCo
     }
 
     /// <summary>
-    /// The request's switches win over the ones saved for the host; a reused tab keeps its session.
+    /// The request's switches win over the ones saved for the host; a reused tab keeps a running
+    /// session and starts again one whose data channel failed to open.
     /// </summary>
     public void OnNavigatedTo(NavigationContext navigationContext)
     {
-        if (_request != null) return;
+        if (_request != null && (_stream != null || Error == string.Empty)) return;
 
         _request = navigationContext.Parameters.GetValue<RunSessionRequest>("RunRequest");
         var host = _sessionService.GetSession(_request)?.RemoteHost;
@@ -194,6 +202,7 @@ public class RemoteScreenViewModel : BindableBase, INavigationAware, IShellTabCo
 
             CloseStream();
             _stream = stream;
+            _lastReceived = _lastSent = 0;
             _stream.LoadStreamInfo();
             _connectionInfoTimer.Change(ConnectionInfoPeriod, ConnectionInfoPeriod);
             return stream;

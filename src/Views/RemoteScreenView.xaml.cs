@@ -79,6 +79,7 @@ public partial class RemoteScreenView : UserControl, IDisposable
 
         viewModel.SendCadCommand = RsControl.SendCadCommand;
         RsControl.ConnectionMode = Viewer.Data.ConnectionMode.Device;
+        SetPixelFormat(viewModel.LowQuality ? Viewer.Data.BppType.Bpp8 : Viewer.Data.BppType.Bpp32);
         await viewModel.Connect(RsControl);
     }
 

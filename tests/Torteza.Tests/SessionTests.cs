@@ -70,7 +70,7 @@ public class SessionTests : DatabaseTest
     }
 
     [Fact]
-    public async Task RemoteScreenReportsAnUnreachableDataChannelAndSavesItsSwitches()
+    public async Task RemoteScreenReportsAnUnreachableDataChannelStartsAgainAndSavesItsSwitches()
     {
         var request = Request(555, viewOnly: true);
         _sessions.RunSession(request);
@@ -78,16 +78,19 @@ public class SessionTests : DatabaseTest
         var started = 0;
         screen.Starting += () => started++;
 
-        screen.OnNavigatedTo(new NavigationContext(new Uri("RemoteScreen", UriKind.Relative),
-            new NavigationParameters { { "RunRequest", request } }));
+        var context = new NavigationContext(new Uri("RemoteScreen", UriKind.Relative),
+            new NavigationParameters { { "RunRequest", request } });
+        screen.OnNavigatedTo(context);
         Assert.Null(await screen.OpenDataChannel());
 
         Assert.Equal(1, started);
-        Assert.Equal("555", screen.Title);
+        Assert.Equal("555", screen.DisplayedTitle);
         Assert.True(screen.IgnoreInput);
         Assert.NotEqual(string.Empty, screen.Error);
         Assert.True(screen.IsNavigationTarget(new NavigationContext(null, new NavigationParameters { { "RunRequest", Request(555) } })));
         Assert.False(screen.IsNavigationTarget(new NavigationContext(null, new NavigationParameters { { "RunRequest", Request(556) } })));
+        screen.OnNavigatedTo(context);
+        Assert.Equal(2, started);
 
         screen.SaveState();
         screen.Dispose();

@@ -35,6 +35,14 @@ public class RemoteDesktopControl : Control, IDisposable
         nameof(RemoteScreens), typeof(List<RemoteScreenInfo>), typeof(RemoteDesktopControl),
         new FrameworkPropertyMetadata(null));
 
+    public static readonly DependencyProperty IgnoreInputProperty = DependencyProperty.Register(
+        nameof(IgnoreInput), typeof(bool), typeof(RemoteDesktopControl),
+        new FrameworkPropertyMetadata(false));
+
+    public static readonly DependencyProperty ClipboardEnabledProperty = DependencyProperty.Register(
+        nameof(ClipboardEnabled), typeof(bool), typeof(RemoteDesktopControl),
+        new FrameworkPropertyMetadata(false));
+
     private readonly ViewerCommand _stopCommand;
     private readonly List<FileTransferExtension> _extensions = new List<FileTransferExtension>();
     private IViewerLogger _logger;
@@ -90,6 +98,18 @@ public class RemoteDesktopControl : Control, IDisposable
     {
         get => (List<RemoteScreenInfo>)GetValue(RemoteScreensProperty);
         set => SetValue(RemoteScreensProperty, value);
+    }
+
+    public bool IgnoreInput
+    {
+        get => (bool)GetValue(IgnoreInputProperty);
+        set => SetValue(IgnoreInputProperty, value);
+    }
+
+    public bool ClipboardEnabled
+    {
+        get => (bool)GetValue(ClipboardEnabledProperty);
+        set => SetValue(ClipboardEnabledProperty, value);
     }
 
     public bool ReconnectOnAuthenticationFail { get; set; }
