@@ -1,6 +1,7 @@
 // Stand-in for Prism's RegionManager (Prism is not served here): only what Torteza calls.
 using System.Runtime.CompilerServices;
 using System.Windows;
+using System.Windows.Threading;
 using Prism.Common;
 using Prism.Ioc;
 
@@ -9,7 +10,8 @@ namespace Prism.Regions;
 /// <summary>
 /// Setting the RegionName attached property creates the region at once and registers it with the
 /// default manager (the one PrismApplication registers). Navigation to a region that does not
-/// exist yet waits until a region of that name is created.
+/// exist yet waits until a region of that name is created, and runs once the code creating it,
+/// and the layout that follows, have finished.
 /// </summary>
 public class RegionManager : IRegionManager
 {
@@ -117,7 +119,8 @@ public class RegionManager : IRegionManager
         _pending.RemoveAll(p => p.RegionName == name);
         foreach (var request in waiting)
         {
-            Navigate(region, request.Source, request.Parameters);
+            control.Dispatcher.BeginInvoke(DispatcherPriority.Loaded,
+                new Action(() => Navigate(region, request.Source, request.Parameters)));
         }
     }
 
