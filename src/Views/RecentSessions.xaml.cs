@@ -115,7 +115,8 @@ namespace Torteza.Views
                 nameof(ConnectionViewModel),
                 typeof(ConnectionViewModel),
                 typeof(RecentSessions),
-                new PropertyMetadata(null));
+                new PropertyMetadata(null, (d, e) =>
+                    ((RecentSessions)d).viewModel.ConnectionViewModel = (ConnectionViewModel?)e.NewValue));
         #pragma warning restore 1591
     }
 }

@@ -45,6 +45,8 @@ public class EditableTextBlock : TextBox
 
     private void UpdateLook()
     {
+        // Read-only, it takes no clicks, so they reach the row it sits in.
+        IsHitTestVisible = !IsReadOnly;
         if (IsReadOnly)
         {
             BorderThickness = new Thickness(0);
