@@ -7,6 +7,7 @@ namespace Torteza.Data.State;
 public class ApplicationStateKeeper : IApplicationStateKeeper
 {
     private readonly ISingleEntryRepository<ApplicationState> _repository;
+    private Window _window;
 
     public ApplicationStateKeeper(ISingleEntryRepository<ApplicationState> repository)
     {
@@ -14,11 +15,12 @@ public class ApplicationStateKeeper : IApplicationStateKeeper
     }
 
     /// <summary>
-    /// A saved position that no screen shows any more is moved back onto the primary screen.
+    /// A saved position that no screen shows any more is moved back onto the primary screen. The
+    /// window is kept for BackupState, which runs after WPF has cleared MainWindow.
     /// </summary>
     public void StartKeeper()
     {
-        var window = Application.Current?.MainWindow;
+        var window = _window = Application.Current?.MainWindow;
         var state = _repository.GetData();
         if (window == null || state.Width <= 0 || state.Height <= 0) return;
 
@@ -34,7 +36,7 @@ public class ApplicationStateKeeper : IApplicationStateKeeper
 
     public void BackupState()
     {
-        var window = Application.Current?.MainWindow;
+        var window = _window;
         if (window == null) return;
 
         // RestoreBounds keeps the normal size of a maximized or minimized window.
