@@ -14,7 +14,8 @@ public class ShellBase : Window
 
     protected override void OnClosing(CancelEventArgs e)
     {
-        if (!e.Cancel && ConfirmClose
+        // Asked only while the window is visible; a shell never shown closes without asking.
+        if (!e.Cancel && ConfirmClose && IsVisible
             && MessageBox.Show(this, "Close the application?", Title, MessageBoxButton.YesNo, MessageBoxImage.Question)
                 != MessageBoxResult.Yes)
         {
