@@ -32,9 +32,10 @@ namespace Torteza.Exceptions
             InitializeComponent();
             MailToSupportCommand = new ActionCommand(MailToSupport);
 
-            // Falls back to no owner when there is no application or main window. CenterOwner then
-            // has nothing to center on.
-            Owner = Application.Current?.MainWindow;
+            // Takes the main window as owner only when that is another window already shown: before
+            // the shell exists this window is itself MainWindow, and an unshown shell has no handle.
+            // With no owner, CenterOwner has nothing to center on.
+            if (Application.Current?.MainWindow is { IsVisible: true } mainWindow) Owner = mainWindow;
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
         }
 

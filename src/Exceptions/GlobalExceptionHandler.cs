@@ -89,7 +89,6 @@ namespace Torteza.Exceptions
                         try
                         {
                             var window = new ExceptionWindow(_logger);
-                            window.Owner = _application.MainWindow;
                             window.DataContext = new ExceptionWindowModel(ex, prefix);
                             window.Show();
                         }
