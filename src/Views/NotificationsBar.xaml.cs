@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using Torteza.ViewModels;
 
 namespace Torteza.Views
 {
@@ -12,6 +13,16 @@ namespace Torteza.Views
         {
             // Must run before any element named in the XAML is used.
             InitializeComponent();
+            Loaded += OnLoaded;
+        }
+
+        /// <summary>
+        /// Updates are checked once, the first time the bar is loaded; a tab switch loads it again.
+        /// </summary>
+        private void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            Loaded -= OnLoaded;
+            (DataContext as NotificationsBarViewModel)?.CheckUpdatesCommand.Execute(null);
         }
     }
 }
