@@ -130,6 +130,25 @@ public class UpdatesAndSettingsTests : DatabaseTest
     }
 
     [Fact]
+    public void UntickingTheDefaultCommutatorKeepsItAndTheOtherSettings()
+    {
+        var config = new SingleEntryRepository<AppConfig>();
+        var stored = config.GetData();
+        stored.LocalHostPassword = "encrypted";
+        stored.LocalHostServiceMode = false;
+        config.UpdateData(stored);
+        var inUse = stored.Dispatcher.Address;
+
+        new CommonSettingsSectionViewModel(config, null, null, null).UseDefaultCommutator = false;
+
+        var reread = new SingleEntryRepository<AppConfig>().GetData();
+        Assert.False(reread.UseDefaultCommutator);
+        Assert.Equal(inUse, reread.Dispatcher.Address);
+        Assert.Equal("encrypted", reread.LocalHostPassword);
+        Assert.False(reread.LocalHostServiceMode);
+    }
+
+    [Fact]
     public void ResetRestoresDefaultsAndFullResetForgetsSessionsButNotTheLicense()
     {
         var config = new SingleEntryRepository<AppConfig>();
@@ -139,7 +158,6 @@ public class UpdatesAndSettingsTests : DatabaseTest
         var common = new CommonSettingsSectionViewModel(config, sessions, hosts, new RemoteHostService(hosts));
         common.DiagnosticModeLevel = DiagnosticModeLevel.Debug;
         common.Commutator = "commutator.test:9000";
-        common.UseDefaultCommutator = false;
         sessions.RunSession(new Torteza.Models.RunSessionRequest(config.GetData().Dispatcher, "1", 1));
         new RemoteHostService(hosts).CreateHost(new RemoteHost { Address = "office.test", ConnectionId = 1 });
         _license.Activate("{\"StationId\": 1}S");

@@ -13,7 +13,7 @@ using Torteza.Src.Dialogs;
 namespace Torteza.ViewModels.Settings;
 
 /// <summary>
-/// Diagnostic level, debug info, the commutator, and resetting the settings.
+/// Diagnostic level, the commutator, and resetting the settings.
 /// </summary>
 public class CommonSettingsSectionViewModel : BindableBase, ISideSectionViewModel
 {
@@ -46,20 +46,21 @@ public class CommonSettingsSectionViewModel : BindableBase, ISideSectionViewMode
         set => Update(c => c.DiagnosticModeLevel = value);
     }
 
-    public bool ShowDebugInfo
-    {
-        get => Config.ShowDebugInfo;
-        set => Update(c => c.ShowDebugInfo = value);
-    }
-
+    /// <summary>
+    /// Unticking keeps the commutator in use as the own one, so the own one is never left empty.
+    /// </summary>
     public bool UseDefaultCommutator
     {
         get => Config.UseDefaultCommutator;
-        set => Update(c => c.UseDefaultCommutator = value);
+        set => Update(c =>
+        {
+            if (!value) c.Dispatcher = c.Dispatcher with { };
+            c.UseDefaultCommutator = value;
+        });
     }
 
     /// <summary>
-    /// The commutator in use; an address typed here becomes the own one.
+    /// The commutator in use; an address typed here becomes the own one and is chosen, as -H does.
     /// </summary>
     public string Commutator
     {
@@ -69,7 +70,11 @@ public class CommonSettingsSectionViewModel : BindableBase, ISideSectionViewMode
             try
             {
                 var dispatcher = new Dispatcher(value);
-                Update(c => c.Dispatcher = dispatcher);
+                Update(c =>
+                {
+                    c.UseDefaultCommutator = false;
+                    c.Dispatcher = dispatcher;
+                });
                 CommutatorError = null;
             }
             catch (UriFormatException ex)
