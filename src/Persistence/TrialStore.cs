@@ -24,20 +24,43 @@ public class TrialStore
     }
 
     /// <summary>
-    /// The first read of a missing or unreadable file records now as the first start.
+    /// The first read of a missing file records now as the first start. Each read also records now
+    /// as the latest time seen. A file that cannot be read, a first start later than now or a clock
+    /// set back before the latest time seen gives DateTime.MinValue: a trial that has ended.
     /// </summary>
     public DateTime FirstStart
     {
         get
         {
-            if (File.Exists(_path) &&
-                DateTime.TryParse(File.ReadAllText(_path), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out var firstStart))
-                return firstStart;
+            var now = DateTimeOffset.Now;
+            var firstStart = now;
+            if (File.Exists(_path))
+            {
+                var dates = ReadDates();
+                if (dates == null || dates.Any(date => date > now)) return DateTime.MinValue;
+                firstStart = dates[0];
+            }
 
-            firstStart = DateTime.Now;
             Directory.CreateDirectory(Path.GetDirectoryName(_path)!);
-            File.WriteAllText(_path, firstStart.ToString("o", CultureInfo.InvariantCulture));
-            return firstStart;
+            File.WriteAllLines(_path, [firstStart.ToString("o", CultureInfo.InvariantCulture), now.ToString("o", CultureInfo.InvariantCulture)]);
+            return firstStart.LocalDateTime;
+        }
+    }
+
+    /// <summary>
+    /// The first start, then the latest time seen (absent from a file written before it was kept),
+    /// or null when the file cannot be read.
+    /// </summary>
+    private DateTimeOffset[] ReadDates()
+    {
+        try
+        {
+            var dates = File.ReadAllLines(_path).Select(line => DateTimeOffset.Parse(line, CultureInfo.InvariantCulture)).ToArray();
+            return dates.Length > 0 ? dates : null;
+        }
+        catch (Exception)
+        {
+            return null;
         }
     }
 }

@@ -17,10 +17,14 @@ public class LicenseTests : DatabaseTest
 {
     private readonly MemoryLicenseStore _otherStore = new();
 
-    private LicenseService StartedDaysAgo(int days)
+    private static string DaysAgo(int days) => DateTime.Now.AddDays(-days).ToString("o", CultureInfo.InvariantCulture);
+
+    private LicenseService StartedDaysAgo(int days) => WithTrialFile(DaysAgo(days));
+
+    private LicenseService WithTrialFile(string text)
     {
         var trialFile = Path.Combine(Folder, "trial.dat");
-        File.WriteAllText(trialFile, DateTime.Now.AddDays(-days).ToString("o", CultureInfo.InvariantCulture));
+        File.WriteAllText(trialFile, text);
         return new LicenseService(new DatabaseLicenseStore(new SingleEntryRepository<LicenseString>()),
             _otherStore, _otherStore, new TrialStore(trialFile));
     }
@@ -64,6 +68,14 @@ public class LicenseTests : DatabaseTest
         var trialFile = Path.Combine(Folder, "kept", "trial.dat");
         var first = new TrialStore(trialFile).FirstStart;
         Assert.Equal(first, new TrialStore(trialFile).FirstStart);
+    }
+
+    [Fact]
+    public void UnreadableFutureOrSetBackTrialHasEnded()
+    {
+        Assert.True(WithTrialFile("not a date").LicenseInfo.IsRestricted);
+        Assert.True(WithTrialFile(DaysAgo(-1)).LicenseInfo.IsRestricted);
+        Assert.True(WithTrialFile(DaysAgo(10) + "\n" + DaysAgo(-1)).LicenseInfo.IsRestricted);
     }
 
     [Fact]
