@@ -1,5 +1,6 @@
-// Stand-in for the vendor's WPF UI kit (not available): display screens, reduced to the primary one that WPF reports.
+// Stand-in for the vendor's WPF UI kit (not available): display screens, each monitor's working area from Windows Forms.
 using System.Windows;
+using Screen = System.Windows.Forms.Screen;
 
 namespace GlavSoft.UI.WPF.Infrastructure;
 
@@ -11,7 +12,18 @@ public class DisplayScreen
         WorkingArea = workingArea;
     }
 
-    public static IEnumerable<DisplayScreen> AllScreens => new[] { new DisplayScreen(true, SystemParameters.WorkArea) };
+    /// <summary>
+    /// Windows Forms counts pixels; the areas are scaled to WPF units as the primary screen is.
+    /// </summary>
+    public static IEnumerable<DisplayScreen> AllScreens
+    {
+        get
+        {
+            var scale = SystemParameters.PrimaryScreenWidth / Screen.PrimaryScreen.Bounds.Width;
+            return Screen.AllScreens.Select(s => new DisplayScreen(s.Primary, new Rect(s.WorkingArea.X * scale,
+                s.WorkingArea.Y * scale, s.WorkingArea.Width * scale, s.WorkingArea.Height * scale)));
+        }
+    }
 
     public bool IsPrimary { get; }
 
