@@ -5,9 +5,9 @@ namespace Torteza.Data;
 /// </summary>
 public enum DiagnosticModeLevel
 {
-    Off,
-    Error,
-    Warning,
-    Detail,
-    Debug
+  Off,
+  Error,
+  Warning,
+  Detail,
+  Debug
 }

@@ -5,6 +5,6 @@ namespace Torteza.Data;
 /// </summary>
 public struct SignalServerConnectionConfig
 {
-    public string Url { get; set; }
-    public string License { get; set; }
+  public string Url { get; set; }
+  public string License { get; set; }
 }

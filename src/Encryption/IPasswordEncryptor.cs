@@ -2,6 +2,6 @@ namespace Torteza.Encryption;
 
 public interface IPasswordEncryptor
 {
-    string Encrypt(string password);
-    string Decrypt(string password);
+  string Encrypt(string password);
+  string Decrypt(string password);
 }

@@ -14,13 +14,11 @@ public interface ILocalHost
     event Action<List<ConnectionHistoryItem>> ConnectionHistoryChanged;
 
     ILocalHostService Service { get; }
-    ILocalHostGate Control { get; }
     ILocalHostConfigurator Configurator { get; }
     ILocalHostConfigurator ApplicationConfigurator { get; }
     ILocalHostConfigurator ServiceConfigurator { get; }
     ILocalHostConnectionService ConnectionService { get; }
     ServerInfo Info { get; }
     LocalHostConfig? Config { get; }
-    List<ConnectionHistoryItem> ConnectionHistoryItems { get; }
     int LogLevel { get; }
 }

@@ -6,17 +6,17 @@ namespace Microsoft.Xaml.Behaviors.Core;
 
 public class ActionCommand : ICommand
 {
-    private readonly Action action;
-    private readonly Action<object> objectAction;
+    private readonly Action _action;
+    private readonly Action<object> _objectAction;
 
     public ActionCommand(Action action)
     {
-        this.action = action ?? throw new ArgumentNullException(nameof(action));
+        _action = action ?? throw new ArgumentNullException(nameof(action));
     }
 
     public ActionCommand(Action<object> objectAction)
     {
-        this.objectAction = objectAction ?? throw new ArgumentNullException(nameof(objectAction));
+        _objectAction = objectAction ?? throw new ArgumentNullException(nameof(objectAction));
     }
 
     // Never raised: the command is always executable.
@@ -30,13 +30,13 @@ public class ActionCommand : ICommand
 
     public void Execute(object parameter)
     {
-        if (objectAction != null)
+        if (_objectAction != null)
         {
-            objectAction(parameter);
+            _objectAction(parameter);
         }
         else
         {
-            action();
+            _action();
         }
     }
 }

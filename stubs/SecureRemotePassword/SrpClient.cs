@@ -7,10 +7,8 @@ public class SrpClient
 {
     public SrpClient(SrpParameters parameters)
     {
-        Parameters = parameters ?? throw new ArgumentNullException(nameof(parameters));
+        ArgumentNullException.ThrowIfNull(parameters);
     }
-
-    public SrpParameters Parameters { get; }
 
     public string GenerateSalt(int saltLength)
     {

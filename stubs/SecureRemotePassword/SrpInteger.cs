@@ -6,10 +6,10 @@ namespace SecureRemotePassword;
 
 public class SrpInteger
 {
-    private readonly BigInteger value;
+    private readonly BigInteger _value;
 
     // Byte length to keep when converting back to bytes/hex (from the original hex or byte array); 0 = minimal.
-    private readonly int byteLength;
+    private readonly int _byteLength;
 
     private SrpInteger(BigInteger value, int byteLength)
     {
@@ -18,8 +18,8 @@ public class SrpInteger
             throw new ArgumentOutOfRangeException(nameof(value), "SrpInteger must be non-negative.");
         }
 
-        this.value = value;
-        this.byteLength = byteLength;
+        _value = value;
+        _byteLength = byteLength;
     }
 
     public static SrpInteger FromHex(string hex)
@@ -44,14 +44,14 @@ public class SrpInteger
 
     public byte[] ToByteArray()
     {
-        var minimal = value.ToByteArray(isUnsigned: true, isBigEndian: true);
-        if (minimal.Length >= byteLength)
+        var minimal = _value.ToByteArray(isUnsigned: true, isBigEndian: true);
+        if (minimal.Length >= _byteLength)
         {
             return minimal;
         }
 
-        var padded = new byte[byteLength];
-        Buffer.BlockCopy(minimal, 0, padded, byteLength - minimal.Length, minimal.Length);
+        var padded = new byte[_byteLength];
+        Buffer.BlockCopy(minimal, 0, padded, _byteLength - minimal.Length, minimal.Length);
         return padded;
     }
 
@@ -59,8 +59,6 @@ public class SrpInteger
     {
         ArgumentNullException.ThrowIfNull(exponent);
         ArgumentNullException.ThrowIfNull(modulus);
-        return new SrpInteger(BigInteger.ModPow(value, exponent.value, modulus.value), 0);
+        return new SrpInteger(BigInteger.ModPow(_value, exponent._value, modulus._value), 0);
     }
-
-    public override string ToString() => Convert.ToHexString(ToByteArray()).ToLowerInvariant();
 }

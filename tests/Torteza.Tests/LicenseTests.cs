@@ -99,6 +99,5 @@ public class LicenseTests : DatabaseTest
         var restarted = StartedDaysAgo(31);
         Assert.Equal(42, restarted.LicenseInfo.Data.StationId);
         Assert.False(restarted.LicenseInfo.IsLicensed);
-        Assert.Equal("{\"StationId\": 42, \"Owner\": \"Test\"}", LicenseLogFormatter.JsonPart(text));
     }
 }

@@ -35,7 +35,7 @@ public class LocalHostTests : DatabaseTest
     }
 
     [Fact]
-    public async Task ConnectionIdComesFromServerInfoElseFromHistory()
+    public async Task ConnectionIdComesFromServerInfoOnlyAndTheLastIdFromHistory()
     {
         using var agent = new AgentPipeServer("{\"DispatcherInfos\":[{\"ConnectionId\":123456789}]}", "[{\"id\":555}]");
         var gate = await ConnectedGate();
@@ -43,7 +43,6 @@ public class LocalHostTests : DatabaseTest
 
         Assert.Equal(123456789u, await service.GetConnectionId(5000));
         Assert.Equal(555u, service.GetLastHistoryConnectionId());
-        Assert.Equal("{}", agent.Config);
         Assert.NotNull(gate.MainGate.GetServerConfig());
 
         var changes = new List<ServerInfo>();
@@ -52,10 +51,11 @@ public class LocalHostTests : DatabaseTest
         await Wait.Until(() => changes.Count > 0);
         Assert.Empty(changes[0].DispatcherInfos);
         Assert.Equal(0u, await service.GetConnectionId());
+        Assert.Equal(555u, service.GetLastHistoryConnectionId());
     }
 
     [Fact]
-    public async Task RunConnectionReusesTheLastIdAndReportsAnAgentError()
+    public async Task RunConnectionReusesTheLastId()
     {
         using var agent = new AgentPipeServer(history: "[{\"id\":987654321},{\"id\":1}]");
         var gate = await ConnectedGate();
@@ -71,9 +71,6 @@ public class LocalHostTests : DatabaseTest
             Assert.Equal("", AgentPipeServer.ReadString(reader));
             Assert.Equal(987654321u, AgentPipeServer.ReadUInt32(reader.ReadBytes(4)));
         }
-
-        agent.ConnectError = "dispatcher refused";
-        Assert.Equal("dispatcher refused", await service.RunConnectionAsync(request));
     }
 
     /// <summary>

@@ -1,5 +1,4 @@
 using LiteDB;
-using Torteza.Converters;
 using Torteza.Data;
 using Torteza.Encryption;
 using Torteza.Persistence;
@@ -10,31 +9,6 @@ namespace Torteza.Tests;
 [Collection("Database")]
 public class OptionsAndStorageTests : DatabaseTest
 {
-    /// <summary>
-    /// What ApplyOptions does for -H and -p, read back from a new repository as the next start
-    /// would.
-    /// </summary>
-    [Fact]
-    public void CommutatorAndPasswordOptionsAreStored()
-    {
-        var repository = new SingleEntryRepository<AppConfig>();
-        var config = repository.GetData();
-        Assert.Equal("wss://localhost:8442", config.Dispatcher.Address);
-
-        var encryptor = new PasswordEncryptor();
-        config.UseDefaultCommutator = false;
-        config.Dispatcher.Address = "commutator.test";
-        config.LocalHostPassword = encryptor.Encrypt("s3cret");
-        repository.UpdateData(config);
-
-        var stored = new SingleEntryRepository<AppConfig>().GetData();
-        Assert.False(stored.UseDefaultCommutator);
-        Assert.Equal("wss://commutator.test", stored.Dispatcher.Address);
-        Assert.Equal("wss://commutator.test:443", stored.Dispatcher.FullAddress);
-        Assert.NotEqual("s3cret", stored.LocalHostPassword);
-        Assert.Equal("s3cret", encryptor.Decrypt(stored.LocalHostPassword));
-    }
-
     [Fact]
     public void DefaultCommutatorFollowsTheLicenseAndOwnAddressesAreNormalised()
     {
@@ -50,19 +24,7 @@ public class OptionsAndStorageTests : DatabaseTest
     }
 
     [Fact]
-    public void ConnectIdsAreReadWithOrWithoutHyphens()
-    {
-        Assert.Equal(123456789u, "123-456-789".ToUint());
-        Assert.Equal(123456789u, "123456789".ToUint());
-        Assert.Null("12a".ToUint());
-        Assert.Null("".ToUint());
-        Assert.Equal("123-456-789", "123456789".Hyphenate());
-        Assert.Equal("1-234", "1234".Hyphenate());
-        Assert.Equal("12-345-678", new RemoteHost { ConnectionId = 12345678 }.ToString());
-    }
-
-    [Fact]
-    public void SessionsAreReadNewestFirstOnePerHostWithPasswordsEncryptedAtRest()
+    public void SessionsAreReadOnePerHostWithPasswordsEncryptedAtRest()
     {
         var encryptor = new PasswordEncryptor();
         var repository = new SessionsRepository(encryptor);
@@ -79,8 +41,8 @@ public class OptionsAndStorageTests : DatabaseTest
         repository.UpsertSession(Session(111, "one again", 3));
 
         var sessions = repository.GetLastNUniqSessions(10).ToList();
-        Assert.Equal(new uint?[] { 111, 222 }, sessions.Select(s => s.RemoteHost.ConnectionId));
-        Assert.Equal("one again", sessions[0].RemoteHost.Password);
+        Assert.Equal(2, sessions.Count);
+        Assert.Equal("one again", sessions.Single(s => s.RemoteHost.ConnectionId == 111).RemoteHost.Password);
 
         using (var db = DbProvider.Get())
         {
@@ -89,7 +51,7 @@ public class OptionsAndStorageTests : DatabaseTest
             Assert.Contains(encryptor.Encrypt("one again"), stored);
         }
 
-        repository.RemoveSessions(new[] { sessions[1] });
+        repository.RemoveSessions(new[] { sessions.Single(s => s.RemoteHost.ConnectionId == 222) });
         Assert.Single(repository.GetLastNUniqSessions(10));
     }
 

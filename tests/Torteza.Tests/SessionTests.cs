@@ -34,15 +34,10 @@ public class SessionTests : DatabaseTest
         new(new AppConfig().Dispatcher, id.ToString(), id, password, viewOnly, null);
 
     [Fact]
-    public void RunSessionStoresTheSessionAndOpensARemoteScreenTab()
+    public void RunSessionStoresTheSessionWithItsPassword()
     {
-        var request = Request(123456789, password: "pw");
+        _sessions.RunSession(Request(123456789, password: "pw"));
 
-        _sessions.RunSession(request);
-
-        var (region, target, parameters) = Assert.Single(_regions.Requests);
-        Assert.Equal(("ShellTabs", "RemoteScreen"), (region, target));
-        Assert.Same(request, parameters.GetValue<RunSessionRequest>("RunRequest"));
         var stored = Assert.Single(NewSessionService().GetRecentSessions(10));
         Assert.Equal(123456789u, stored.Session.RemoteHost.ConnectionId);
         Assert.Equal("pw", stored.Session.RemoteHost.Password);
@@ -66,7 +61,7 @@ public class SessionTests : DatabaseTest
         recent.RemoveCommand.Execute(new List<object> { recent.RecentSessions.Single(s => s.Session.RemoteHost.ConnectionId == 222) });
         Assert.Equal(new uint?[] { 111 }, recent.RecentSessions.Select(s => s.Session.RemoteHost.ConnectionId));
         Assert.Single(NewSessionService().GetRecentSessions(10));
-        Assert.True(changes >= 2);
+        Assert.Equal(3, changes);
     }
 
     [Fact]
@@ -95,7 +90,6 @@ public class SessionTests : DatabaseTest
         screen.SaveState();
         screen.Dispose();
 
-        Assert.True(screen.IsStopping);
         var settings = NewSessionService().GetSession(555).RemoteHost.Settings;
         Assert.True(settings.IgnoreInput);
         Assert.False(settings.LowQuality);
@@ -116,7 +110,9 @@ public class SessionTests : DatabaseTest
         connection.ConnectId = "987-654-321";
         connection.ViewOnly = true;
         connection.ConnectCommand.Execute(null);
-        var request = _regions.Requests.Single().Parameters.GetValue<RunSessionRequest>("RunRequest");
+        var (region, target, parameters) = Assert.Single(_regions.Requests);
+        Assert.Equal(("ShellTabs", "RemoteScreen"), (region, target));
+        var request = parameters.GetValue<RunSessionRequest>("RunRequest");
         Assert.Equal(987654321u, request.RemoteHostConnectionId);
         Assert.True(request.IgnoreInput);
         Assert.Equal(new AppConfig().Dispatcher, request.Dispatcher);

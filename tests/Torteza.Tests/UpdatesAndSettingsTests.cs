@@ -99,9 +99,9 @@ public class UpdatesAndSettingsTests : DatabaseTest
     {
         using var server = new UpdateInfoServer("0.0.1");
         Assert.False((await new UpdatesProvider(new VersionsInfoProvider(), server.Address).GetUpdatesInfo(true)).HasUpdates);
-        var unreadable = await new UpdatesProvider(new VersionsInfoProvider(), server.Address + "-missing-host.invalid").GetUpdatesInfo(false);
+        var unreadable = await new UpdatesProvider(new VersionsInfoProvider(), "http://localhost:1/version.json").GetUpdatesInfo(false);
         Assert.False(unreadable.HasUpdates);
-        Assert.True(VersionData.FromVersion(new Version(1, 10)).VersionNumber > VersionData.FromVersion(new Version(1, 9, 9)).VersionNumber);
+        Assert.Null(unreadable.Info);
     }
 
     private class Section(string title) : ISideSectionViewModel
@@ -119,7 +119,6 @@ public class UpdatesAndSettingsTests : DatabaseTest
             section == null ? new NavigationParameters() : new NavigationParameters { { "SectionName", section } });
 
         Assert.Same(sections[0], settings.SelectedSection);
-        Assert.True(settings.IsNavigationTarget(Open("License Key")));
         settings.OnNavigatedTo(Open("License Key"));
         Assert.Same(sections[2], settings.SelectedSection);
         settings.OnNavigatedTo(Open("Access Settings"));

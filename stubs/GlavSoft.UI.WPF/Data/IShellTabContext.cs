@@ -5,8 +5,6 @@ namespace GlavSoft.UI.WPF.Data;
 
 public interface IShellTabContext
 {
-    string Title { get; }
-
     string DisplayedTitle { get; }
 
     string IconResourceKey { get; }

@@ -27,18 +27,14 @@ public class DelegateCommand : ICommand
 
     public event EventHandler CanExecuteChanged;
 
-    public void Execute() => _execute();
-
-    public bool CanExecute() => _canExecute();
-
     public void RaiseCanExecuteChanged()
     {
         CommandEvents.Raise(_context, CanExecuteChanged, this);
     }
 
-    void ICommand.Execute(object parameter) => Execute();
+    void ICommand.Execute(object parameter) => _execute();
 
-    bool ICommand.CanExecute(object parameter) => CanExecute();
+    bool ICommand.CanExecute(object parameter) => _canExecute();
 }
 
 /// <summary>
@@ -60,11 +56,9 @@ public class DelegateCommand<T> : ICommand
         remove { }
     }
 
-    public void Execute(T parameter) => _execute(parameter);
-
     bool ICommand.CanExecute(object parameter) => true;
 
-    void ICommand.Execute(object parameter) => Execute(parameter == null ? default : (T)parameter);
+    void ICommand.Execute(object parameter) => _execute(parameter == null ? default : (T)parameter);
 }
 
 internal static class CommandEvents

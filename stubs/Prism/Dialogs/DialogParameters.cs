@@ -5,8 +5,6 @@ namespace Prism.Services.Dialogs;
 
 public interface IDialogParameters
 {
-    void Add(string key, object value);
-
     T GetValue<T>(string key);
 
     bool TryGetValue<T>(string key, out T value);

@@ -5,18 +5,14 @@ public enum ButtonResult
 {
     None,
     OK,
-    Cancel,
 }
 
 public interface IDialogResult
 {
-    ButtonResult Result { get; }
-
-    IDialogParameters Parameters { get; }
 }
 
 /// <summary>
-/// A dialog's outcome; Parameters is empty unless given.
+/// A dialog's outcome.
 /// </summary>
 public class DialogResult : IDialogResult
 {
@@ -26,17 +22,6 @@ public class DialogResult : IDialogResult
     }
 
     public DialogResult(ButtonResult result)
-        : this(result, new DialogParameters())
     {
     }
-
-    public DialogResult(ButtonResult result, IDialogParameters parameters)
-    {
-        Result = result;
-        Parameters = parameters;
-    }
-
-    public ButtonResult Result { get; }
-
-    public IDialogParameters Parameters { get; }
 }

@@ -7,9 +7,4 @@ public static class ContainerProviderExtensions
     {
         return (T)provider.Resolve(typeof(T));
     }
-
-    public static T Resolve<T>(this IContainerProvider provider, string name)
-    {
-        return (T)provider.Resolve(typeof(T), name);
-    }
 }

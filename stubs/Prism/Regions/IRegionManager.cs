@@ -8,14 +8,12 @@ public interface IRegionManager
     void RequestNavigate(string regionName, Uri source, NavigationParameters navigationParameters);
 }
 
-public interface IRegionCollection : IEnumerable<IRegion>
+public interface IRegionCollection
 {
     /// <summary>
     /// Throws KeyNotFoundException for an unknown name.
     /// </summary>
     IRegion this[string regionName] { get; }
-
-    bool ContainsRegionWithName(string regionName);
 }
 
 public interface IRegion

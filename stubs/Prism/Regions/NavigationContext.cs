@@ -5,11 +5,8 @@ public class NavigationContext
 {
     public NavigationContext(Uri uri, NavigationParameters parameters)
     {
-        Uri = uri;
         Parameters = parameters;
     }
-
-    public Uri Uri { get; }
 
     public NavigationParameters Parameters { get; }
 }

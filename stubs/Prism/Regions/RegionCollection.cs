@@ -1,6 +1,4 @@
 // Stand-in for Prism's RegionCollection (Prism is not served here): only what Torteza calls.
-using System.Collections;
-
 namespace Prism.Regions;
 
 /// <summary>
@@ -21,8 +19,4 @@ internal sealed class RegionCollection : IRegionCollection
     {
         _regions[region.Name] = region;
     }
-
-    public IEnumerator<IRegion> GetEnumerator() => _regions.Values.ToList().GetEnumerator();
-
-    IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 }

@@ -22,13 +22,6 @@ public class RegionManager : IRegionManager
             typeof(RegionManager),
             new PropertyMetadata(null, OnRegionNameChanged));
 
-    public static readonly DependencyProperty RegionManagerProperty =
-        DependencyProperty.RegisterAttached(
-            "RegionManager",
-            typeof(IRegionManager),
-            typeof(RegionManager),
-            new PropertyMetadata(null));
-
     private static readonly ConditionalWeakTable<DependencyObject, ObservableObject<IRegion>> ObservableRegions = new();
 
     private static RegionManager _default;
@@ -52,16 +45,6 @@ public class RegionManager : IRegionManager
     public static void SetRegionName(DependencyObject regionTarget, string regionName)
     {
         regionTarget.SetValue(RegionNameProperty, regionName);
-    }
-
-    public static IRegionManager GetRegionManager(DependencyObject target)
-    {
-        return (IRegionManager)target.GetValue(RegionManagerProperty);
-    }
-
-    public static void SetRegionManager(DependencyObject target, IRegionManager value)
-    {
-        target.SetValue(RegionManagerProperty, value);
     }
 
     /// <summary>

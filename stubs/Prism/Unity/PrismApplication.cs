@@ -28,10 +28,6 @@ public abstract class PrismApplication : Application
         _container = container;
         ContainerLocator.Container = container;
 
-        container.RegisterInstance(typeof(IContainerExtension), container);
-        container.RegisterInstance(typeof(IContainerProvider), container);
-        container.RegisterInstance(typeof(IContainerRegistry), container);
-
         // The same manager that regions declared in XAML register with.
         var regionManager = RegionManager.Default;
         container.RegisterInstance(typeof(IRegionManager), regionManager);
@@ -42,7 +38,6 @@ public abstract class PrismApplication : Application
         var shell = CreateShell();
         if (shell != null)
         {
-            RegionManager.SetRegionManager(shell, regionManager);
             MainWindow = shell;
             shell.Show();
         }

@@ -4,6 +4,5 @@ namespace GlavSoft.RemoteCoreSDK.Viewer.Data;
 public enum BppType
 {
     Bpp32,
-    Bpp16,
     Bpp8,
 }

@@ -7,6 +7,5 @@ public enum ViewerState
     Connecting,
     Authenticating,
     AuthenticationError,
-    Connected,
     ConnectionError,
 }

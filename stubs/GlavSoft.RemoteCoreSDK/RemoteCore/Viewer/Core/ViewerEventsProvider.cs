@@ -3,10 +3,6 @@ namespace RemoteCore.Viewer.Core;
 
 public class ViewerEventsProvider
 {
+    // Never raised: this stand-in draws no frames.
     public event EventHandler FrameBufferUpdated;
-
-    internal void RaiseFrameBufferUpdated()
-    {
-        FrameBufferUpdated?.Invoke(this, EventArgs.Empty);
-    }
 }

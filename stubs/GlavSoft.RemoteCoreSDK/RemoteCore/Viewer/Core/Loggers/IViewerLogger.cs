@@ -6,6 +6,4 @@ namespace RemoteCore.Viewer.Core.Loggers;
 public interface IViewerLogger
 {
     void Debug(string message, LogMetaInformation meta);
-
-    void SetAcceptableLevel(LogLevel level);
 }
