@@ -16,11 +16,13 @@ public class ApplicationStateKeeper : IApplicationStateKeeper
 
     /// <summary>
     /// A saved position that no screen shows any more is moved back onto the primary screen. The
-    /// window is kept for BackupState, which runs after WPF has cleared MainWindow.
+    /// window is kept for BackupState, which runs when it is closing, while RestoreBounds still
+    /// holds its normal bounds, and again at exit, after WPF has cleared MainWindow.
     /// </summary>
     public void StartKeeper()
     {
         var window = _window = Application.Current?.MainWindow;
+        if (window != null) window.Closing += (_, _) => BackupState();
         var state = _repository.GetData();
         if (window == null || state.Width <= 0 || state.Height <= 0) return;
 
@@ -39,7 +41,8 @@ public class ApplicationStateKeeper : IApplicationStateKeeper
         var window = _window;
         if (window == null) return;
 
-        // RestoreBounds keeps the normal size of a maximized or minimized window.
+        // RestoreBounds keeps the normal size of a maximized or minimized window until it is closed;
+        // then it is empty and what was saved on Closing stays.
         var bounds = window.WindowState == System.Windows.WindowState.Normal
             ? new Rect(window.Left, window.Top, window.Width, window.Height)
             : window.RestoreBounds;
