@@ -360,10 +360,10 @@ namespace Torteza
 
         /// <summary>
         /// The mutex is created owned and kept in mutex_ for the process lifetime, so the name
-        /// stays taken. A second instance restores and focuses the first one's window, then shuts
-        /// down with code 0.
+        /// stays taken. A second instance restores and focuses the first one's window, asks to shut
+        /// down with code 0 and returns false, so its startup goes no further.
         /// </summary>
-        private void CheckSingleInstance()
+        private bool CheckSingleInstance()
         {
             const string MutexName = "GlavSoft.Torteza.Mutex";
             mutex_ = new Mutex(true, MutexName, out var isNewInstance);
@@ -391,6 +391,8 @@ namespace Torteza
 
                 Current.Shutdown(0);
             }
+
+            return isNewInstance;
         }
 
         /// <summary>
@@ -400,7 +402,8 @@ namespace Torteza
         /// </summary>
         protected override void OnStartup(StartupEventArgs e)
         {
-            CheckSingleInstance();
+            if (!CheckSingleInstance())
+                return;
 
             var parser = new CommandLine.Parser(with => with.HelpWriter = null);
             var parserResult = parser.ParseArguments<Options>(e.Args);
@@ -427,6 +430,12 @@ namespace Torteza
         /// </summary>
         protected override void OnExit(ExitEventArgs e)
         {
+            // A second instance stops before the container is built and has nothing to save.
+            if (Container == null) {
+                base.OnExit(e);
+                return;
+            }
+
             Logger.Info("Closing application. Saving main window state");
             var stateKeeper = Container.Resolve<IApplicationStateKeeper>();
             stateKeeper.BackupState();

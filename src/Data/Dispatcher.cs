@@ -67,7 +67,7 @@ public record Dispatcher
       if (string.IsNullOrEmpty(Address)) return "";
       var uri = new Uri(this.Address);
       var result = uri.ToString();
-      if (uri.Port == _defaultPort) result = result.TrimEnd('/') + ":" + uri.Port.ToString();
+      if (uri.Port == _defaultPort) result = uri.GetComponents(UriComponents.Scheme | UriComponents.StrongAuthority | UriComponents.PathAndQuery, UriFormat.SafeUnescaped).TrimEnd('/');
       return result;
     }
   }

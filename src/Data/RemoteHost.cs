@@ -30,7 +30,7 @@ public class RemoteHost : BindableBase
       ConnectionId = ConnectionId,
       Address = Address,
       Password = Password,
-      Settings = Settings,
+      Settings = Settings == null ? null : Settings with { },
       ThumbnailData = ThumbnailData,
       RemoteDesktopName = RemoteDesktopName
     };

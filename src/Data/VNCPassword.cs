@@ -14,6 +14,8 @@ namespace Torteza.Src.Data
       var des = DES.Create();
 
       des.Key = new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
+      // A fixed IV, so that Decode reads what Encode wrote.
+      des.IV = new byte[8];
       return des;
     }
     public static byte[] Encode(string plain)

@@ -86,7 +86,7 @@ namespace Torteza.Extensions
                 }
             }
         }
-        public override bool CanTimeout => true;
+        public override bool CanTimeout => false;
         public override int ReadTimeout
         {
             get { throw new NotSupportedException("not_supported"); }

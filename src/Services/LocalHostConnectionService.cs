@@ -205,6 +205,7 @@ namespace Torteza.Services
             catch (System.Exception ex)
             {
                 Logger.Error(ex, "Error StartLocalHostAsync");
+                return ex.Message;
             }
             return string.Empty;
         }

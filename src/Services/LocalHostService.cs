@@ -231,7 +231,7 @@ namespace Torteza.Services
             Logger.Info("Running localhost with '" + arguments + "' from path: " + LocalHostAppPath);
             // Starts a helper instance that passes the command to the running agent; it is neither
             // awaited nor checked.
-            Process.Start(LocalHostAppPath, arguments);
+            Process.Start(LocalHostAppPath, arguments)?.Dispose();
         }
 
         public async Task StopLocalHostAsync(bool forService, int timeout, bool onExit)
@@ -477,7 +477,7 @@ namespace Torteza.Services
         private static int RemoveService()
         {
             Logger.Info("Remove service process at: '" + LocalHostAppPath + "'");
-            var p = Process.Start(LocalHostAppPath, "-remove");
+            using var p = Process.Start(LocalHostAppPath, "-remove");
             // 9999999 ms is about 2.8 hours, so in practice this waits for the agent to exit.
             return parseProcessResult(p, "remove", 9999999);
         }
@@ -485,21 +485,21 @@ namespace Torteza.Services
         private static int StartService()
         {          
             Logger.Info("Start service process at:'" + LocalHostAppPath + "'");
-            var p = Process.Start(LocalHostAppPath, "-start");
+            using var p = Process.Start(LocalHostAppPath, "-start");
             return parseProcessResult(p, "start", 9999999);
         }
 
         private static int ReinstallAndStartService()
         {
             Logger.Info("Install and start service process at: '" + LocalHostAppPath + "'");
-            var p = Process.Start(LocalHostAppPath, "-reinstall -start");
+            using var p = Process.Start(LocalHostAppPath, "-reinstall -start");
             return parseProcessResult(p, "install and start", 9999999);
         }
 
         private static int StopServiceProcess()
         {
             Logger.Info("Stop service process at: '" + LocalHostAppPath + "'");
-            var p = Process.Start(LocalHostAppPath, "-stop");
+            using var p = Process.Start(LocalHostAppPath, "-stop");
             return parseProcessResult(p, "stop", 9999999);
         }
 
@@ -508,7 +508,7 @@ namespace Torteza.Services
             Logger.Info("Start application process at: '" + LocalHostAppPath + "'");
             try
             {
-                var p = Process.Start(LocalHostAppPath, "-station");
+                using var p = Process.Start(LocalHostAppPath, "-station");
                 if (p == null)
                 {
                     Logger.Error("Can't start application process.");
@@ -531,7 +531,7 @@ namespace Torteza.Services
             {
                 // The shutdown request is only started here; StopServer confirms it by polling the
                 // mutex.
-                var p = Process.Start(LocalHostAppPath, "-controlapp -shutdown");
+                using var p = Process.Start(LocalHostAppPath, "-controlapp -shutdown");
                 if (p == null)
                 {
                     Logger.Info("Can't stop application process.");
@@ -548,19 +548,19 @@ namespace Torteza.Services
         }
 
         /// <summary>
-        /// Checks for the agent's named mutex. Creating it with initial ownership and disposing it
-        /// at once means this call briefly holds the name when no agent is running.
+        /// Checks for the agent's named mutex. It is only opened, never created, so a starting
+        /// agent always finds the name free.
         /// </summary>
         private static bool isApplicationStarted()
         {
             try
             {
-                bool createdNew;
-                using (new Mutex(true, TvncMutexName, out createdNew))
+                // An existing mutex means another process holds the name, which means the agent
+                // is running.
+                if (Mutex.TryOpenExisting(TvncMutexName, out var mutex))
                 {
-                    // createdNew false means another process already holds the name, which means
-                    // the agent is running.
-                    return !createdNew;
+                    mutex.Dispose();
+                    return true;
                 }
             }
             catch (Exception)

@@ -24,8 +24,10 @@ public class RemoteHostService : IRemoteHostService, INotifyPropertyChanged
         try
         {
             var remoteHostList = repository.GetAll();
+            // Stored hosts that share an address and connection id are kept once, the first one.
             var remoteHostDictionary = remoteHostList
-                .ToDictionary(p => (address: p.Address, connectionId: p.ConnectionId));
+                .GroupBy(p => (address: p.Address, connectionId: p.ConnectionId))
+                .ToDictionary(g => g.Key, g => g.First());
             _hosts = new Dictionary<(string address, uint? connectionId), RemoteHost>(remoteHostDictionary);
         }
         catch (Exception exc)
@@ -95,6 +97,7 @@ public class RemoteHostService : IRemoteHostService, INotifyPropertyChanged
         var newHost = new RemoteHost { Address = address, ConnectionId = connectionId, Password = password };
         var hostId = _remoteHostRepository.CreateHost(newHost);
         newHost.Id = hostId;
+        _hosts.TryAdd((address, connectionId), newHost);
 
         NotifyPropertyChanged();
 

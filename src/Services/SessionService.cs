@@ -64,6 +64,11 @@ public class SessionService : ISessionService
             var remoteHost = new RemoteHost{ Password = request.Password, ConnectionId = request.RemoteHostConnectionId, RemoteDesktopName = request.DisplayName };
             session = new RemoteHostSession{ RemoteHost = remoteHost, Created = DateTime.Now, Connected = DateTime.Now };
         }
+        // A known host takes the password of the request; without one the saved password stays.
+        else if (request.Password != null && session.RemoteHost != null)
+        {
+            session.RemoteHost.Password = request.Password;
+        }
 
         UpdateSession(session);
 

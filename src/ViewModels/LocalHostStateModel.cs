@@ -26,7 +26,7 @@ public class LocalHostStateViewModel : BindableBase
     }
 
     private ILocalHost _localhost;
-    private static Timer _timer;
+    private Timer _timer;
     
     public LocalHostStateViewModel(ILocalHost localhost)
     {

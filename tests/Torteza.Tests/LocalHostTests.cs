@@ -125,11 +125,16 @@ public class LocalHostTests : DatabaseTest
         Assert.True(connection.AccessEnabled);
         Assert.Null(connection.GrantId);
 
-        agent.ConnectError = "no licence";
+        agent.Refusal = "no licence";
         result = await Access.Enable(true, new Dispatcher("localhost:8442"), "{}L", null, false, false,
             host, _ => { }, CancellationToken.None);
         Assert.Equal("no licence", result.Error);
         Assert.Equal(new uint[] { 16, 16, 9 }, agent.CommandsSoFar().Skip(5).Select(c => c.Id));
+
+        (agent.RefusedMessage, agent.Refusal) = (16, "bad config");
+        result = await Access.Enable(true, new Dispatcher("localhost:8442"), "{}L", null, false, false,
+            host, _ => { }, CancellationToken.None);
+        Assert.Equal("bad config", result.Error);
 
         agent.ServerInfo = "{\"DispatcherInfos\":[{\"ConnectionId\":123456789}]}";
         await Wait.Until(() => connection.GrantId == "123-456-789");

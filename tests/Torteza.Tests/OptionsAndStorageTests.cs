@@ -21,6 +21,8 @@ public class OptionsAndStorageTests : DatabaseTest
         config.Dispatcher = new Dispatcher("rtc://commutator.test:7000");
         Assert.Equal("ws://commutator.test:7000", config.Dispatcher.Address);
         Assert.Throws<UriFormatException>(() => new Dispatcher(""));
+        Assert.Equal("wss://commutator.test:443/rtc", new Dispatcher("commutator.test/rtc").FullAddress);
+        Assert.Equal("ws://commutator.test:443", new Dispatcher("ws://commutator.test:443").FullAddress);
     }
 
     [Fact]

@@ -41,6 +41,13 @@ public class SessionTests : DatabaseTest
         var stored = Assert.Single(NewSessionService().GetRecentSessions(10));
         Assert.Equal(123456789u, stored.Session.RemoteHost.ConnectionId);
         Assert.Equal("pw", stored.Session.RemoteHost.Password);
+
+        _sessions.RunSession(Request(123456789, password: "new"));
+        _sessions.RunSession(Request(123456789));
+        stored = Assert.Single(NewSessionService().GetRecentSessions(10));
+        Assert.Equal("new", stored.Session.RemoteHost.Password);
+        stored.Session.RemoteHost.Clone().Settings.IgnoreInput = true;
+        Assert.Null(stored.Session.RemoteHost.Settings.IgnoreInput);
     }
 
     [Fact]

@@ -77,9 +77,12 @@ public sealed class AgentPipeServer : IDisposable
     public string Config { get; set; }
 
     /// <summary>
-    /// When set, message 9 (make dispatcher connection) is refused with this text.
+    /// When set, RefusedMessage (9, make dispatcher connection, unless changed) is refused with
+    /// this text.
     /// </summary>
-    public string ConnectError { get; set; }
+    public string Refusal { get; set; }
+
+    public uint RefusedMessage { get; set; } = 9;
 
     public List<(uint Id, byte[] Payload)> Commands { get; } = new();
 
@@ -119,10 +122,10 @@ public sealed class AgentPipeServer : IDisposable
 
                 var reply = new MemoryStream();
                 var answer = id switch { 17 => ServerInfo, 25 => History, 18 => Config, _ => null };
-                if (id == 9 && ConnectError != null)
+                if (id == RefusedMessage && Refusal != null)
                 {
                     WriteUInt32(reply, 1);
-                    WriteString(reply, ConnectError);
+                    WriteString(reply, Refusal);
                 }
                 else
                 {

@@ -154,11 +154,16 @@ public class UpdatesAndSettingsTests : DatabaseTest
         var sessions = new SessionService(new SessionsRepository(new PasswordEncryptor()), new RecordingRegionManager(),
             _license, config);
         var hosts = new RemoteHostRepository();
-        var common = new CommonSettingsSectionViewModel(config, sessions, hosts, new RemoteHostService(hosts));
+        hosts.CreateHost(new RemoteHost { Address = "office.test", ConnectionId = 1 });
+        hosts.CreateHost(new RemoteHost { Address = "office.test", ConnectionId = 1 });
+        var remoteHosts = new RemoteHostService(hosts);
+        Assert.NotNull(remoteHosts.GetHost("office.test", 1));
+        remoteHosts.EnsureHost("home.test", 2);
+        Assert.NotNull(remoteHosts.GetHost("home.test", 2));
+        var common = new CommonSettingsSectionViewModel(config, sessions, hosts, remoteHosts);
         common.DiagnosticModeLevel = DiagnosticModeLevel.Debug;
         common.Commutator = "commutator.test:9000";
         sessions.RunSession(new Torteza.Models.RunSessionRequest(config.GetData().Dispatcher, "1", 1));
-        new RemoteHostService(hosts).CreateHost(new RemoteHost { Address = "office.test", ConnectionId = 1 });
         _license.Activate("{\"StationId\": 1}S");
 
         Assert.Equal("wss://commutator.test:9000", new SingleEntryRepository<AppConfig>().GetData().Dispatcher.Address);
@@ -170,6 +175,7 @@ public class UpdatesAndSettingsTests : DatabaseTest
         common.ResetSettings(true);
         Assert.Empty(sessions.GetRecentSessions(10));
         Assert.Empty(hosts.GetAll());
+        Assert.Null(remoteHosts.GetHost("office.test", 1));
         Assert.Equal("{\"StationId\": 1}S", new DatabaseLicenseStore(new SingleEntryRepository<LicenseString>()).GetLicenseData());
     }
 }

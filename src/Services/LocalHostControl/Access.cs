@@ -64,15 +64,22 @@ public static class Access
     }
 
     /// <summary>
-    /// With the pipe down, stopping the connection already stops the agent.
+    /// With the pipe down, stopping the connection already stops the agent. A connected agent is
+    /// stopped even when it refuses to close its commutator link.
     /// </summary>
     public static async Task Disable(bool serviceMode, ILocalHost host)
     {
         try
         {
             var connected = host.ConnectionService.IsConnected(serviceMode);
-            await host.ConnectionService.StopConnectionAsync(serviceMode);
-            if (connected) await host.ConnectionService.StopLocalHostAsync(serviceMode, false);
+            try
+            {
+                await host.ConnectionService.StopConnectionAsync(serviceMode);
+            }
+            finally
+            {
+                if (connected) await host.ConnectionService.StopLocalHostAsync(serviceMode, false);
+            }
         }
         catch (Exception ex)
         {

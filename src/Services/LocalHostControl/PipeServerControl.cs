@@ -388,7 +388,7 @@ namespace Torteza.Services.LocalHostControl
             catch (Exception ex)
             {
                 Logger.Debug("Error from {0} pipe {1}", _forService?"service":"application", ex.Message);
-                return;
+                throw;
             }
         }
 
